@@ -8,7 +8,7 @@ namespace LanviVex.Utils
     {
         public static Subscription<T> Subscribe<T>(this INotifyPropertyChanged source, Expression<Func<T>> propertyName,Boolean isWeak)
         {
-            return new Subscription<T>(Utils.GetPropertyName<T>(propertyName), source, isWeak);
+            return new Subscription<T>(LambdaExtensions.GetPropertyName<T>(propertyName), source, isWeak);
         }
 
         public static Subscription<T> Subscribe<T>(this INotifyPropertyChanged source, Expression<Func<T>> propertyName)

@@ -9,7 +9,6 @@ using LanviVex.Database;
 using System.IO;
 using LanviVex.Database.SqlDatabase;
 using LanviVex.Resource.ResourceCreators;
-using LanviVex.Attributes;
 using System.Configuration;
 
 namespace LanviVex.Resource.Attributes
