@@ -1,0 +1,1 @@
+public class Broken { public int Answer() { return "not an int"; } }
