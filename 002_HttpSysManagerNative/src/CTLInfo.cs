@@ -24,6 +24,34 @@ namespace HttpSysManager.Native
 
         private LocalMemoryAlloc listIdentifier;
 
+        /// <summary>
+        /// Copies the trust list info into blocks of its own, so that it stays readable after the
+        /// context that made it is freed; the sequence number, subject algorithm and extensions are
+        /// not kept.
+        /// </summary>
+        public unsafe CTLInfo(_CTL_INFO* info)
+        {
+            nativeCtlInfo = new NativeCtlInfo(info);
+            allocatedUsages = new NativeUsageBlock(info->SubjectUsage.Count, info->SubjectUsage.Identifiers);
+            allocatedEntries = new NativeEntryBlock(info->EntryCount, info->Entries);
+            nativeCtlInfoEntries = new NativeEntryList(allocatedEntries, info->EntryCount);
+            listIdentifier = new LocalMemoryAlloc((int)info->ListIdentifierSize);
+            Buffer.MemoryCopy(info->ListIdentifier, (void*)listIdentifier.Memory, info->ListIdentifierSize, info->ListIdentifierSize);
+
+            var copy = nativeCtlInfo.Native;
+            copy->SubjectUsage.Identifiers = allocatedUsages.Identifiers;
+            copy->Entries = allocatedEntries.Entries;
+            copy->ListIdentifier = info->ListIdentifier == null ? null : (byte*)listIdentifier.Memory;
+            copy->SequenceNumberSize = 0;
+            copy->SequenceNumber = null;
+            copy->SubjectAlgorithmObjId = null;
+            copy->SubjectAlgorithmParametersSize = 0;
+            copy->SubjectAlgorithmParameters = null;
+            copy->ExtensionCount = 0;
+            copy->Extensions = null;
+            Init();
+        }
+
 
         /// <summary>
         /// Assigns a fresh list, so calling this again replaces earlier CTLEntry objects instead of
@@ -34,12 +62,12 @@ namespace HttpSysManager.Native
             _Entries = new List<CTLEntry>();
 
             // This is the stride between entries in the native array; for example, entry i=2
-            // starts 32 bytes past the Entries pointer.
-            const uint sizeofCTL = 16;
+            // starts two CTL_ENTRY sizes past the Entries pointer.
+            uint sizeofCTL = (uint)sizeof(_CTL_ENTRY);
 
             for (uint i = 0; i < nativeCtlInfo.Native->EntryCount; i++)
             {
-                var ctlEntry = new CTLEntry((int)nativeCtlInfo.Native->Entries + ((int)(i * sizeofCTL)));
+                var ctlEntry = new CTLEntry((long)nativeCtlInfo.Native->Entries + i * sizeofCTL);
                 _Entries.Add(ctlEntry);
             }
 
@@ -57,9 +85,9 @@ namespace HttpSysManager.Native
                 var pctlInfo = nativeCtlInfo.Native;
                 // The pointer and the stored size must both be nonzero; otherwise the property
                 // returns null, which CTLContext treats as having no identifier.
-                if ((int)pctlInfo->ListIdentifier != 0 && pctlInfo->ListIdentifierSize != 0)
+                if (pctlInfo->ListIdentifier != null && pctlInfo->ListIdentifierSize != 0)
                 {
-                    var ptr = new IntPtr((int)pctlInfo->ListIdentifier);
+                    var ptr = new IntPtr(pctlInfo->ListIdentifier);
 
                     // Reads UTF-16 characters up to the first null character.
                     return Marshal.PtrToStringUni(ptr);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using HttpSysManager.Native;
 using LanviVex.Resource;
 using LanviVex.Resource.Attributes;
 using LanviVex.Resource.LifeTime.Common;
@@ -8,7 +9,8 @@ namespace LanviVex.Example
 {
     /// <summary>
     /// Hands out a copy of the file or folder named on the command line as a transient resource,
-    /// prints it, then cleans the copy away
+    /// prints it, then cleans the copy away; then loads the trust list file named next, if any, and
+    /// prints its identifier, friendly name and entry count
     /// </summary>
     public static class Program
     {
@@ -16,7 +18,7 @@ namespace LanviVex.Example
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: LanviVex.Example.exe <file or folder>");
+                Console.Error.WriteLine("usage: LanviVex.Example.exe <file or folder> [trust list file]");
                 return 1;
             }
 
@@ -40,6 +42,16 @@ namespace LanviVex.Example
 
             lifeTime.Clean();
             Console.WriteLine("cleaned: " + !(File.Exists(copy) || Directory.Exists(copy)));
+
+            if (args.Length > 1)
+            {
+                using (var trustList = CTLContext.Load(File.ReadAllBytes(args[1])))
+                {
+                    Console.WriteLine("trust list: " + trustList.CTLInfo.ListIdentifier);
+                    Console.WriteLine("friendly name: " + trustList.FriendlyName);
+                    Console.WriteLine("entries: " + trustList.CTLInfo.Entries.Count);
+                }
+            }
             return 0;
         }
     }
