@@ -10,7 +10,7 @@ namespace LanviVex.Tests
 {
     public class ProxyRecorderTests
     {
-        static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Xml;
@@ -26,15 +24,6 @@ namespace LanviVex.Tests
 
     public class WcfTests
     {
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// Mono's HTTP transport makes request channels only, so the factory that the binding builds
         /// is checked here, and its channel is driven over an inner channel that keeps what is sent
@@ -84,7 +73,7 @@ namespace LanviVex.Tests
         [Fact]
         public void ReplyToBehaviorAddressesTheReplyToTheRequestsReplyTo()
         {
-            var address = new Uri("http://127.0.0.1:" + FreePort() + "/service");
+            var address = new Uri("http://127.0.0.1:" + ProxyRecorderTests.FreePort() + "/service");
             var binding = new CustomBinding(new TextMessageEncodingBindingElement(), new HttpTransportBindingElement());
             var host = new ServiceHost(typeof(AnyMessageService));
             host.AddServiceEndpoint(typeof(IAnyMessage), binding, address).Behaviors.Add(new ReplyToBehavior());
