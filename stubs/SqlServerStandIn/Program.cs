@@ -96,7 +96,7 @@ namespace SqlServerStandIn
         {
             lock (this)
             {
-                return Exists(name) && File.Exists(FileOf(name)) ? File.ReadAllLines(FileOf(name)).Where(l => l.Trim().Length > 0).ToList() : new List<string>();
+                return File.Exists(FileOf(name)) ? File.ReadAllLines(FileOf(name)).Where(l => l.Trim().Length > 0).ToList() : new List<string>();
             }
         }
 

@@ -143,6 +143,17 @@ namespace LanviVex.Tests
         }
 
         [Fact]
+        public void SubscriptionSubscribesAndDisposesOnce()
+        {
+            var bind = new Binder<Source>().Listen(new Source());
+            bind.Subscribe();
+            Assert.Throws<InvalidOperationException>(() => bind.Subscribe());
+            bind.Dispose();
+            Assert.True(bind.IsDisposed);
+            Assert.Throws<InvalidOperationException>(() => bind.Dispose());
+        }
+
+        [Fact]
         public void PairBinderHandsTheTargetToTheActions()
         {
             var source = new Source();

@@ -82,6 +82,16 @@ namespace LanviVex.Tests
             Assert.False(Directory.Exists(folderPath));
         }
 
+        [Fact]
+        public void LifeTimesRefuseToWorkWithoutACreatorOrAnAttribute()
+        {
+            var lifeTime = new TransientLifeTime();
+            lifeTime.Clean();
+            Assert.Throws<InvalidOperationException>(() => lifeTime.Get<string>());
+            Assert.Throws<ArgumentNullException>(() => lifeTime.Keep(null));
+            Assert.Throws<InvalidOperationException>(() => new FrameLifeTime(typeof(string)));
+        }
+
         class Counter : IResourceCreator
         {
             public int Created;

@@ -109,7 +109,9 @@ namespace LanviVex.Tests
             Assert.Equal(new[] { "Customers" }, ((SqlDatabase)database).Tables);
             var builder = lifeTime.Get<SqlConnectionStringBuilder>();
             Assert.StartsWith("fresh-", builder.InitialCatalog);
+            Assert.Equal(new[] { "Customers" }, new SqlDatabase(builder.ToString()).Tables);
             var connectionString = lifeTime.Get<string>();
+            Assert.Equal(new[] { "Customers" }, new SqlDatabase(connectionString).Tables);
             var last = new SqlConnectionStringBuilder(connectionString).InitialCatalog;
             var names = _Server.Databases.Select(d => d.Name).ToList();
             Assert.DoesNotContain(database.Name, names);
