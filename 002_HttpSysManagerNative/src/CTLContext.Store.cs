@@ -68,13 +68,15 @@ namespace HttpSysManager.Native
                 _CTL_CONTEXT* found = null;
                 while ((found = NativeMethods.CertEnumCTLsInStore(store, found)) != null)
                 {
-                    var context = new CTLContext(new SafeCTLHandle(Crypt32.CertDuplicateCTLContext(found)));
-                    if (context.CTLInfo.ListIdentifier == listIdentifier)
+                    // Only the found list is wrapped, so the lists passed over keep their friendly
+                    // names; the enumeration hands over the found context, which the handle frees.
+                    using (var info = new CTLInfo(found->CTLInfo))
                     {
-                        NativeMethods.CertFreeCTLContext(found);
-                        return context;
+                        if (info.ListIdentifier == listIdentifier)
+                        {
+                            return new CTLContext(new SafeCTLHandle(found));
+                        }
                     }
-                    context.Dispose();
                 }
                 return null;
             }
