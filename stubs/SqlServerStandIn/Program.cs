@@ -8,9 +8,10 @@
  * SqlAttachDatabaseCreator and the table list of SqlDatabase.Tables; any other statement is an
  * error.
  *
- * Databases are kept in the data folder, one file a database listing its tables, one a line;
- * master is always there and has no tables. A backup or database file for it is likewise a plain
- * text file that lists the database's tables, one a line.
+ * A database is a plain text file that lists its tables, one a line; master is always there and
+ * has no tables. A restored database is a copy of its backup in the data folder. An attached
+ * database is its own file, in place, as on SQL Server: the data folder keeps a link to it, a file
+ * that another database holds is refused with error 5120, and dropping the database deletes it.
  *
  * Usage: mono SqlServerStandIn.exe <port> <data folder>
  */
@@ -62,7 +63,7 @@ namespace SqlServerStandIn
     }
 
     /// <summary>
-    /// The databases of the data folder, one file a database listing its tables
+    /// The databases of the data folder, one file a database listing its tables or one a link to an attached file
     /// </summary>
     public class Databases
     {
@@ -73,21 +74,26 @@ namespace SqlServerStandIn
             _Folder = Directory.CreateDirectory(folder).FullName;
         }
 
+        private string PathOf(string name, string extension)
+        {
+            return Path.Combine(_Folder, Uri.EscapeDataString(name) + extension);
+        }
+
         private string FileOf(string name)
         {
-            return Path.Combine(_Folder, Uri.EscapeDataString(name) + ".db");
+            return File.Exists(PathOf(name, ".attached")) ? File.ReadAllText(PathOf(name, ".attached")) : PathOf(name, ".db");
         }
 
         public bool Exists(string name)
         {
-            return name.Equals("master", StringComparison.OrdinalIgnoreCase) || File.Exists(FileOf(name));
+            return name.Equals("master", StringComparison.OrdinalIgnoreCase) || File.Exists(PathOf(name, ".db")) || File.Exists(PathOf(name, ".attached"));
         }
 
         public IEnumerable<string> Names()
         {
             lock (this)
             {
-                var names = Directory.GetFiles(_Folder, "*.db").Select(f => Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(f)));
+                var names = Directory.GetFiles(_Folder, "*.db").Concat(Directory.GetFiles(_Folder, "*.attached")).Select(f => Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(f)));
                 return new[] { "master" }.Concat(names.OrderBy(n => n, StringComparer.Ordinal)).ToList();
             }
         }
@@ -101,9 +107,9 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Creates the database from a backup or database file that lists its tables
+        /// Creates the database from a backup that lists its tables, or attaches a database file that does
         /// </summary>
-        public void Create(string name, string file, int missingFileError)
+        public void Create(string name, string file, int missingFileError, bool attach)
         {
             lock (this)
             {
@@ -115,7 +121,17 @@ namespace SqlServerStandIn
                 {
                     throw new SqlError(1801, "Database '" + name + "' already exists. Choose a different database name.");
                 }
-                File.Copy(file, FileOf(name));
+                if (!attach)
+                {
+                    File.Copy(file, PathOf(name, ".db"));
+                    return;
+                }
+                file = Path.GetFullPath(file);
+                if (Directory.GetFiles(_Folder, "*.attached").Any(f => File.ReadAllText(f) == file))
+                {
+                    throw new SqlError(5120, "Unable to open the physical file \"" + file + "\". Operating system error 32: the file is in use by another database.");
+                }
+                File.WriteAllText(PathOf(name, ".attached"), file);
             }
         }
 
@@ -125,7 +141,7 @@ namespace SqlServerStandIn
             {
                 foreach (var name in names)
                 {
-                    if (!File.Exists(FileOf(name)))
+                    if (!File.Exists(PathOf(name, ".db")) && !File.Exists(PathOf(name, ".attached")))
                     {
                         throw new SqlError(3701, "Cannot drop the database '" + name + "', because it does not exist.");
                     }
@@ -133,6 +149,7 @@ namespace SqlServerStandIn
                 foreach (var name in names)
                 {
                     File.Delete(FileOf(name));
+                    File.Delete(PathOf(name, ".attached"));
                 }
             }
         }
@@ -274,11 +291,11 @@ namespace SqlServerStandIn
                 {
                     throw new SqlError(102, "The stand-in does not serve this statement: " + parameters[0].Value);
                 }
-                _Databases.Create(name, file, 3201);
+                _Databases.Create(name, file, 3201, false);
             }
             else if (procedure.Equals("sp_attach_db", StringComparison.OrdinalIgnoreCase) && values.TryGetValue("dbname", out name) && values.TryGetValue("filename1", out file))
             {
-                _Databases.Create(name, file, 5120);
+                _Databases.Create(name, file, 5120, true);
             }
             else
             {

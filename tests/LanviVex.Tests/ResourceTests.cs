@@ -83,6 +83,15 @@ namespace LanviVex.Tests
         }
 
         [Fact]
+        public void DirectoryResourceCreatorTurnsTheUriOfAFolderWithASpaceIntoThatFolder()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "my docs " + Guid.NewGuid()));
+            var creator = new DirectoryResourceCreator(folder);
+            Assert.Equal(folder.FullName, creator.TransformTo<DirectoryInfo>(new Uri(folder.FullName)).FullName);
+            Assert.Equal(folder.FullName, creator.TransformTo<string>(new Uri(folder.FullName)));
+        }
+
+        [Fact]
         public void LifeTimesRefuseToWorkWithoutACreatorOrAnAttribute()
         {
             var lifeTime = new TransientLifeTime();
@@ -130,6 +139,24 @@ namespace LanviVex.Tests
         int[] MarkedMethod(TestMethodLifeTime lifeTime)
         {
             return new[] { lifeTime.Get<int>(), lifeTime.Get<int>() };
+        }
+
+        [Fact]
+        public void TestMethodLifeTimeGivesTheNextMarkedMethodItsOwnCopy()
+        {
+            var counter = new Counter();
+            var lifeTime = new TestMethodLifeTime();
+            lifeTime.Keep(counter);
+            Assert.Equal(new[] { 1, 1 }, MarkedMethod(lifeTime));
+            Assert.Equal(2, OtherMarkedMethod(lifeTime));
+            Assert.Equal(1, counter.Disposed);
+        }
+
+        [TestMethod]
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        int OtherMarkedMethod(TestMethodLifeTime lifeTime)
+        {
+            return lifeTime.Get<int>();
         }
     }
 }

@@ -128,17 +128,19 @@ namespace LanviVex.Tests
         }
 
         [Fact]
-        public void SqlDatabaseAttributeAttachesItsFile()
+        public void SqlDatabaseAttributeAttachesCopiesOfItsFileAndKeepsTheFile()
         {
             File.WriteAllLines("attached.mdf", new[] { "Invoices" });
             var keeper = new Keeper();
             ResourceAttribute.AddResourceFromAttributes(keeper, typeof(Declared));
-            var database = keeper.Resources["database"].Get<IDatabase<ISql>>();
-            Assert.Equal(new[] { "Invoices" }, ((SqlDatabase)database).Tables);
-            Assert.Contains(database.Name, _Server.Databases.Select(d => d.Name));
+            var first = keeper.Resources["database"].Get<IDatabase<ISql>>();
+            Assert.Equal(new[] { "Invoices" }, ((SqlDatabase)first).Tables);
+            var second = keeper.Resources["database"].Get<IDatabase<ISql>>();
+            Assert.Equal(new[] { "Invoices" }, ((SqlDatabase)second).Tables);
 
             keeper.Resources["database"].Clean();
-            Assert.DoesNotContain(database.Name, _Server.Databases.Select(d => d.Name));
+            Assert.True(File.Exists("attached.mdf"));
+            Assert.Empty(_Server.Databases.Select(d => d.Name).Intersect(new[] { first.Name, second.Name }));
         }
     }
 }

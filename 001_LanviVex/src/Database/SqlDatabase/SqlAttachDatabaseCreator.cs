@@ -15,8 +15,12 @@ namespace LanviVex.Database.SqlDatabase
             set;
         }
 
+        /// <summary>
+        /// Attaches a copy of MdfFile named after the database, beside it: the server holds the file it attaches and deletes it when the database is dropped
+        /// </summary>
         public IDatabase<ISql> Create(string name, IDatabaseServer<ISql> server)
         {
+            var copy = MdfFile.CopyTo(Path.Combine(MdfFile.DirectoryName, name + ".mdf"));
             using (SqlConnection cnn = new SqlConnection(server.ConnectionString))
             {
                 cnn.Open();
@@ -24,7 +28,7 @@ namespace LanviVex.Database.SqlDatabase
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "sp_attach_db";
                 cmd.Parameters.AddWithValue("@dbname", name);
-                cmd.Parameters.AddWithValue("@filename1", MdfFile.FullName);
+                cmd.Parameters.AddWithValue("@filename1", copy.FullName);
                 cmd.ExecuteNonQuery();
             }
             var cnnStrBuilder = new SqlConnectionStringBuilder(server.ConnectionString);

@@ -7,7 +7,7 @@ namespace LanviVex.Resource.Conversions.Common
     {
         protected override DirectoryInfo DoTransform(Uri obj)
         {
-            return new DirectoryInfo(obj.AbsolutePath);
+            return new DirectoryInfo(obj.LocalPath);
         }
 
         protected override Uri DoInvertTransform(DirectoryInfo obj)

@@ -69,12 +69,13 @@ namespace LanviVex.Resource.LifeTime.Common
 		private void UpdateStack()
 		{
 			MethodBase markedMethod = FindMarkedMethod();
-			if (Resources.Count == 0)
+			MethodBase commonAncestor = FindCommonAncestor();
+			if (commonAncestor == null)
 			{
+				DoClean();
 				Push(markedMethod);
 				return;
 			}
-			MethodBase commonAncestor = FindCommonAncestor();
 			while (!commonAncestor.Equals(Resources.Peek().o2) && !markedMethod.Equals(Resources.Peek().o2))
 			{
 				Pop();
