@@ -84,9 +84,17 @@ namespace SqlServerStandIn
             return File.Exists(PathOf(name, ".attached")) ? File.ReadAllText(PathOf(name, ".attached")) : PathOf(name, ".db");
         }
 
+        /// <summary>
+        /// Whether the data folder keeps the database, restored or attached; master it does not
+        /// </summary>
+        private bool Keeps(string name)
+        {
+            return File.Exists(PathOf(name, ".db")) || File.Exists(PathOf(name, ".attached"));
+        }
+
         public bool Exists(string name)
         {
-            return name.Equals("master", StringComparison.OrdinalIgnoreCase) || File.Exists(PathOf(name, ".db")) || File.Exists(PathOf(name, ".attached"));
+            return name.Equals("master", StringComparison.OrdinalIgnoreCase) || Keeps(name);
         }
 
         public IEnumerable<string> Names()
@@ -102,7 +110,8 @@ namespace SqlServerStandIn
         {
             lock (this)
             {
-                return File.Exists(FileOf(name)) ? File.ReadAllLines(FileOf(name)).Where(l => l.Trim().Length > 0).ToList() : new List<string>();
+                var file = FileOf(name);
+                return File.Exists(file) ? File.ReadAllLines(file).Where(l => l.Trim().Length > 0).ToList() : new List<string>();
             }
         }
 
@@ -141,7 +150,7 @@ namespace SqlServerStandIn
             {
                 foreach (var name in names)
                 {
-                    if (!File.Exists(PathOf(name, ".db")) && !File.Exists(PathOf(name, ".attached")))
+                    if (!Keeps(name))
                     {
                         throw new SqlError(3701, "Cannot drop the database '" + name + "', because it does not exist.");
                     }
