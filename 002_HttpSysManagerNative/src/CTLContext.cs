@@ -53,10 +53,12 @@ namespace HttpSysManager.Native
             byte* ptr;
             var bytesLength = (uint)bytes.Length;
             // Copies the managed bytes into native memory so CertCreateCTLContext gets a pointer
-            // that the garbage collector cannot move.
+            // that the garbage collector cannot move; the context keeps its own copy, so the
+            // native bytes are freed once it is made.
             ptr = (byte*)(void*)InteropHelper.ToCArray(bytes);
 
             var safeCTLHandle = new SafeCTLHandle(Crypt32.CertCreateCTLContext(X509_ASN_ENCODING | PKCS_7_ASN_ENCODING, ptr, bytesLength));
+            Marshal.FreeHGlobal((IntPtr)ptr);
             // A null context means decoding failed, and Win32.Throw then raises an exception
             // instead of returning an empty wrapper.
             if (safeCTLHandle.Handle == null)

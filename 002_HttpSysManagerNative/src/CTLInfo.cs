@@ -89,8 +89,8 @@ namespace HttpSysManager.Native
                 {
                     var ptr = new IntPtr(pctlInfo->ListIdentifier);
 
-                    // Reads UTF-16 characters up to the first null character.
-                    return Marshal.PtrToStringUni(ptr);
+                    // Reads UTF-16 characters up to the first null character or the end of the blob.
+                    return Marshal.PtrToStringUni(ptr, (int)pctlInfo->ListIdentifierSize / 2).Split('\0')[0];
                 }
                 return null;
             }
