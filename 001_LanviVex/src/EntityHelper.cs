@@ -17,7 +17,7 @@ namespace LanviVex
             }
 
             return CreateEntityConnectionString<TContext>(currentCnnBuilder.ConnectionString, resourceName,
-                currentCnnBuilder.ProviderName);
+                String.IsNullOrEmpty(provider) ? currentCnnBuilder.ProviderName : provider);
         }
 
         public static string CreateEntityConnectionString<TContext>(string connectionStr, string resourceName, string provider = null)

@@ -26,14 +26,12 @@ namespace LanviVex
 		{
 			lock (_SyncRoot)
 			{
-				_Task = _Task.ContinueWith(t =>
+				_Task = _Task.ContinueWith(t => action()).ContinueWith(t =>
 				{
 					if (t.Exception != null && _ExceptionThrown != null)
 					{
 						_ExceptionThrown(t.Exception);
 					}
-
-					action();
 				});
 			}
 		}

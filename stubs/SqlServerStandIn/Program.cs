@@ -2,16 +2,18 @@
  * Stands in for Microsoft SQL Server, which these machines lack. It listens on a loopback TCP port
  * and speaks as much of TDS 7.4 as Mono's SqlClient needs for LanviVex: pre-login without
  * encryption, login with or without a database to open (the password is not checked), SQL
- * batches, RPC calls with nvarchar parameters, rows of nvarchar columns and errors. It serves just
- * the statements that LanviVex sends: the database list of SqlDatabaseServer.Databases, the drop
- * batch of DeleteDatabases, the RESTORE of SqlRestoreDatabaseCreator, sp_attach_db of
+ * batches, RPC calls with nvarchar and int parameters, rows of nvarchar columns and errors. It
+ * serves just the statements that LanviVex sends: the database list of SqlDatabaseServer.Databases,
+ * the drop batch of DeleteDatabases, the RESTORE of SqlRestoreDatabaseCreator, sp_attach_db of
  * SqlAttachDatabaseCreator and the table list of SqlDatabase.Tables; any other statement is an
  * error.
  *
  * A database is a plain text file that lists its tables, one a line; master is always there and
- * has no tables. A restored database is a copy of its backup in the data folder. An attached
- * database is its own file, in place, as on SQL Server: the data folder keeps a link to it, a file
- * that another database holds is refused with error 5120, and dropping the database deletes it.
+ * has no tables. A backup holds backup sets one after another, separated by a blank line, each
+ * listing its database's tables; a restored database is a copy of the set that the RESTORE names,
+ * in the data folder. An attached database is its own file, in place, as on SQL Server: the data
+ * folder keeps a link to it, a file that another database holds is refused with error 5120, and
+ * dropping the database deletes it.
  *
  * Usage: mono SqlServerStandIn.exe <port> <data folder>
  */
@@ -116,9 +118,9 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Creates the database from a backup that lists its tables, or attaches a database file that does
+        /// Creates the database from a backup set of a backup, or attaches a database file that lists its tables
         /// </summary>
-        public void Create(string name, string file, int missingFileError, bool attach)
+        public void Create(string name, string file, int missingFileError, bool attach, int backupSet)
         {
             lock (this)
             {
@@ -132,7 +134,12 @@ namespace SqlServerStandIn
                 }
                 if (!attach)
                 {
-                    File.Copy(file, PathOf(name, ".db"));
+                    var sets = Regex.Split(File.ReadAllText(file).Trim(), @"\r?\n\s*\r?\n");
+                    if (backupSet < 1 || backupSet > sets.Length)
+                    {
+                        throw new SqlError(4038, "Cannot find file ID " + backupSet + " on device '" + file + "'.");
+                    }
+                    File.WriteAllText(PathOf(name, ".db"), sets[backupSet - 1]);
                     return;
                 }
                 file = Path.GetFullPath(file);
@@ -171,7 +178,7 @@ namespace SqlServerStandIn
     {
         const byte PacketSqlBatch = 0x01, PacketRpc = 0x03, PacketReply = 0x04, PacketLogin = 0x10, PacketPreLogin = 0x12;
         const int PacketSize = 4096;
-        static readonly Regex RestoreStatement = new Regex(@"^RESTORE DATABASE @(\w+) FROM\s+DISK = @(\w+) WITH\s+FILE = 1,\s+NOUNLOAD,\s+STATS = 10$", RegexOptions.IgnoreCase);
+        static readonly Regex RestoreStatement = new Regex(@"^RESTORE DATABASE @(\w+) FROM\s+DISK = @(\w+) WITH\s+FILE = @(\w+),\s+NOUNLOAD,\s+STATS = 10$", RegexOptions.IgnoreCase);
         static readonly Regex DropStatement = new Regex(@"^drop database \[((?:[^\]]|\]\])*)\]$", RegexOptions.IgnoreCase);
 
         private readonly TcpClient _Client;
@@ -292,19 +299,20 @@ namespace SqlServerStandIn
             }
             var values = parameters.Where(p => p.Key.Length > 0).ToDictionary(p => p.Key.TrimStart('@'), p => p.Value, StringComparer.OrdinalIgnoreCase);
 
-            string name, file;
+            string name, file, backupSet;
             if (procedure == "#10" && parameters.Count > 0)
             {
                 var restore = RestoreStatement.Match(parameters[0].Value.Trim());
-                if (!restore.Success || !values.TryGetValue(restore.Groups[1].Value, out name) || !values.TryGetValue(restore.Groups[2].Value, out file))
+                if (!restore.Success || !values.TryGetValue(restore.Groups[1].Value, out name) || !values.TryGetValue(restore.Groups[2].Value, out file)
+                    || !values.TryGetValue(restore.Groups[3].Value, out backupSet))
                 {
                     throw new SqlError(102, "The stand-in does not serve this statement: " + parameters[0].Value);
                 }
-                _Databases.Create(name, file, 3201, false);
+                _Databases.Create(name, file, 3201, false, int.Parse(backupSet));
             }
             else if (procedure.Equals("sp_attach_db", StringComparison.OrdinalIgnoreCase) && values.TryGetValue("dbname", out name) && values.TryGetValue("filename1", out file))
             {
-                _Databases.Create(name, file, 5120, true);
+                _Databases.Create(name, file, 5120, true, 0);
             }
             else
             {
@@ -444,16 +452,20 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Reads an RPC parameter: its name and its nvarchar value
+        /// Reads an RPC parameter: its name and its nvarchar or int value
         /// </summary>
         public KeyValuePair<string, string> Parameter()
         {
             var name = Unicode(Byte());
             Byte();
             var type = Byte();
+            if (type == 0x26 && Byte() == 4)
+            {
+                return new KeyValuePair<string, string>(name, Byte() == 0 ? null : ((int)UInt32()).ToString());
+            }
             if (type != 0xE7)
             {
-                throw new SqlError(8016, "The stand-in takes nvarchar parameters only, not type 0x" + type.ToString("X2") + ".");
+                throw new SqlError(8016, "The stand-in takes nvarchar and int parameters only, not type 0x" + type.ToString("X2") + ".");
             }
             var maxLength = UInt16();
             _Position += 5;

@@ -197,6 +197,10 @@ namespace LanviVex.Tests
             source.Remove(1);
             Assert.Equal(new[] { "#2", "#3" }, target);
             Assert.Equal(new[] { "#1" }, removed);
+            source.Insert(0, 5);
+            Assert.Equal(new[] { "#5", "#2", "#3" }, target);
+            source.Move(0, 2);
+            Assert.Equal(new[] { "#2", "#3", "#5" }, target);
 
             source.Clear();
             Assert.Empty(target);
@@ -205,7 +209,7 @@ namespace LanviVex.Tests
 
             binding.UnBind();
             Assert.Empty(target);
-            Assert.Equal(new[] { "#1", "#2", "#3", "#4" }, removed);
+            Assert.Equal(new[] { "#1", "#5", "#5", "#2", "#3", "#4" }, removed);
             var again = new List<string>().TargetOf(source).OnAdd(i => "#" + i).Bind();
             Assert.Throws<InvalidOperationException>(() => again.Bind());
         }

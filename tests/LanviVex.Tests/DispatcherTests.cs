@@ -25,6 +25,11 @@ namespace LanviVex.Tests
             Assert.Equal(new[] { 1, 2 }, order);
             Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, threads[0]);
             Assert.IsType<InvalidOperationException>(((AggregateException)reported).InnerException);
+
+            var lastReported = new ManualResetEventSlim();
+            dispatcher.ExceptionThrown += e => lastReported.Set();
+            dispatcher.BeginInvoke(() => { throw new ArgumentException("last"); });
+            Assert.True(lastReported.Wait(5000));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -100,6 +101,57 @@ namespace LanviVex.Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             RecordThenReplay(r => r.Record(new FolderMessageStream(folder)), r => r.Replay(new FolderMessageStream(folder)));
+        }
+
+        /// <summary>
+        /// Stands for a client that sent "ping" and closed: counts its reads and drops what it is sent
+        /// </summary>
+        class ClosedClient : MemoryStream
+        {
+            public int Reads;
+
+            public ClosedClient()
+                : base(Encoding.ASCII.GetBytes("ping"))
+            {
+            }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                Interlocked.Increment(ref Reads);
+                return base.Read(buffer, offset, count);
+            }
+
+            public override void Write(byte[] buffer, int offset, int count)
+            {
+            }
+        }
+
+        class ClosedClientProtocol : Protocol
+        {
+            public readonly ClosedClient Client = new ClosedClient();
+
+            public override Stream CreateWrapperStream(Stream stream, bool isTarget)
+            {
+                return isTarget ? stream : Client;
+            }
+        }
+
+        [Fact]
+        public void RecorderStopsReadingAClosedConnection()
+        {
+            var target = StartTarget();
+            var recorder = new ProxyRecorder(FreePort(), "127.0.0.1", ((IPEndPoint)target.LocalEndpoint).Port);
+            var protocol = new ClosedClientProtocol();
+            recorder.Protocol = protocol;
+            using (recorder.Record(new FolderMessageStream(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()))))
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, recorder.Port);
+                SpinWait.SpinUntil(() => protocol.Client.Reads >= 2, 5000);
+                Thread.Sleep(300);
+                Assert.Equal(2, protocol.Client.Reads);
+            }
+            target.Stop();
         }
 
         [Fact]

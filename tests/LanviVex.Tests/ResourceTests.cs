@@ -99,6 +99,9 @@ namespace LanviVex.Tests
             Assert.Throws<InvalidOperationException>(() => lifeTime.Get<string>());
             Assert.Throws<ArgumentNullException>(() => lifeTime.Keep(null));
             Assert.Throws<InvalidOperationException>(() => new FrameLifeTime(typeof(string)));
+            var outsideMarkedMethod = new TestMethodLifeTime();
+            outsideMarkedMethod.Keep(new Counter());
+            Assert.Throws<InvalidOperationException>(() => outsideMarkedMethod.Get<int>());
         }
 
         class Counter : IResourceCreator

@@ -72,6 +72,9 @@ namespace LanviVex.Tests
             var name = "restored-" + Guid.NewGuid();
             var database = _Server.CreateDatabase(name, new SqlRestoreDatabaseCreator(new FileInfo(_StandIn.TablesFile("Customers", "Orders"))));
             AssertCreated(database, name, "Customers", "Orders");
+            var second = "second-" + Guid.NewGuid();
+            var backups = new FileInfo(_StandIn.TablesFile("Customers", "", "Invoices"));
+            AssertCreated(_Server.CreateDatabase(second, new SqlRestoreDatabaseCreator(backups, 2)), second, "Invoices");
             Assert.Throws<SqlException>(() => _Server.CreateDatabase("missing", new SqlRestoreDatabaseCreator(new FileInfo("/nonexistent/backup.bak"))));
         }
 

@@ -57,6 +57,7 @@ namespace LanviVex.Tests
             Assert.False(broken.Build());
             Assert.True(failed);
             Assert.False(broken.IsDebugCompiled);
+            Assert.Equal(broken.OutputDebugAssembly.FullName, broken.OutputReleaseAssembly.FullName);
         }
     }
 }

@@ -48,6 +48,9 @@ namespace LanviVex.Tests
             sent.Headers.ReplyTo = new EndpointAddress(kept);
             channel.Send(sent, TimeSpan.FromSeconds(1));
             Assert.Equal(kept, inner.Sent.Headers.ReplyTo.Uri);
+
+            channel.BeginSend(Message.CreateMessage(MessageVersion.Soap12WSAddressing10, "urn:send", "hello"), null, null);
+            Assert.Equal(reply, inner.Sent.Headers.ReplyTo.Uri);
         }
 
         class KeepingOutputChannel : ProxyOutputChannel
@@ -67,6 +70,12 @@ namespace LanviVex.Tests
             public override void Send(Message message, TimeSpan timeout)
             {
                 Sent = message;
+            }
+
+            public override IAsyncResult BeginSend(Message message, AsyncCallback callback, object state)
+            {
+                Sent = message;
+                return null;
             }
         }
 
@@ -92,6 +101,10 @@ namespace LanviVex.Tests
                 var response = channel.Request(request);
                 Assert.Equal(replyTo, response.Headers.To);
                 Assert.Equal(id, response.Headers.RelatesTo);
+
+                var withoutReplyTo = Message.CreateMessage(MessageVersion.Soap12WSAddressing10, "urn:request", "hello");
+                withoutReplyTo.Headers.MessageId = id;
+                Assert.Equal(id, channel.Request(withoutReplyTo).Headers.RelatesTo);
                 factory.Close();
             }
             finally

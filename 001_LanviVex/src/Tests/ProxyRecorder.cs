@@ -154,8 +154,8 @@ namespace LanviVex.Tests
 									_Stream.Write(buffer, 0, read);
 									target.Write(buffer, 0, read);
 								}
+								Route(source, target, buffer, fromTarget);
 							}
-							Route(source, target, buffer, fromTarget);
 						});
 					}, null);
 				});
@@ -224,18 +224,26 @@ namespace LanviVex.Tests
 			{
 				ReThrowIfNotDisposed(delegate()
 				{
-					ProxyMessage currentMsg = _MessageStream.GetNextMessage();
-					if (currentMsg != null)
+					ProxyMessage currentMsg;
+					while ((currentMsg = _MessageStream.GetNextMessage()) != null)
 					{
 						if (currentMsg.IsTarget)
 						{
 							clientStream.Write(currentMsg.Content, 0, currentMsg.Content.Length);
-							Listen(clientStream, buffer);
 						}
 						else
 						{
-							clientStream.Read(buffer, 0, buffer.Length);
-							Listen(clientStream, buffer);
+							// The recorded message may arrive in several reads
+							int read = 0;
+							while (read < currentMsg.Content.Length)
+							{
+								int count = clientStream.Read(buffer, read, currentMsg.Content.Length - read);
+								if (count == 0)
+								{
+									return;
+								}
+								read += count;
+							}
 						}
 					}
 				});

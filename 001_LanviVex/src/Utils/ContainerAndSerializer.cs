@@ -40,7 +40,7 @@ namespace LanviVex.Utils
         public String Serialize<T>(T obj)
         {
             var container = new Container();
-            var ser = new DataContractSerializer(typeof(Container), this.GetKnownTypes(obj.GetType()));
+            var ser = new DataContractSerializer(typeof(Container), this.GetKnownTypes(obj == null ? null : obj.GetType()));
             container.Object = obj;
 
             MemoryStream stream = new MemoryStream();

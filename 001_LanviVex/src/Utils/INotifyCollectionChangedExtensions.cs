@@ -95,19 +95,19 @@ namespace LanviVex.Utils
                 return;
             }
 
-            if (e.NewItems != null)
-            {
-                foreach (Source item in e.NewItems)
-                {
-                    this.AddTarget(item, e.NewStartingIndex);
-                }
-            }
-
             if (e.OldItems != null)
             {
                 foreach (Source item in e.OldItems)
                 {
                     this.RemoveTarget(item);
+                }
+            }
+
+            if (e.NewItems != null)
+            {
+                foreach (Source item in e.NewItems)
+                {
+                    this.AddTarget(item, e.NewStartingIndex);
                 }
             }
             if (e.Action == NotifyCollectionChangedAction.Reset)
@@ -141,7 +141,7 @@ namespace LanviVex.Utils
         {
             var target = this._CreateTarget(item);
             this._Targets.Add(item, target);
-            this._TargetCollection.Add(target);
+            this._TargetCollection.Insert(index, target);
         }
     }
 }

@@ -37,6 +37,11 @@ namespace LanviVex.Utils
             _Collection.Add(item);
         }
 
+        public void Insert(int index, T item)
+        {
+            _Collection.Insert(index, item);
+        }
+
         public void Remove(T item)
         {
             _Collection.Remove(item);

@@ -61,7 +61,8 @@ namespace LanviVex.VisualStudio
             var assemblyName = assemblyNameMatch.Groups[1].Value;
 
             var debugMatch = outputPathMatches[0];
-            var releaseMatch = outputPathMatches[1];
+            // A single OutputPath serves every configuration
+            var releaseMatch = outputPathMatches[Math.Min(1, outputPathMatches.Count - 1)];
 
             Func<Match, FileInfo> getPathFromMatch = match =>
             {

@@ -44,6 +44,7 @@ namespace LanviVex.VisualStudio
             build.Start();
             build.WaitForExit();
             bool buildSucceed = build.ExitCode == 0;
+            build.Dispose();
             if (buildSucceed)
             {
                 OnCompiled();
@@ -73,7 +74,9 @@ namespace LanviVex.VisualStudio
 
         public void Launch()
         {
-            System.Diagnostics.Process.Start(_Item.FullName);
+            using (System.Diagnostics.Process.Start(_Item.FullName))
+            {
+            }
         }
 
         public virtual void Refresh()

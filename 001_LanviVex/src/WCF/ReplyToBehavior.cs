@@ -33,7 +33,10 @@ namespace LanviVex.WCF
             public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
             {
                 var replyTo = request.Headers.ReplyTo;
-                OperationContext.Current.OutgoingMessageHeaders.To = replyTo.Uri;
+                if (replyTo != null)
+                {
+                    OperationContext.Current.OutgoingMessageHeaders.To = replyTo.Uri;
+                }
                 OperationContext.Current.OutgoingMessageHeaders.RelatesTo = request.Headers.MessageId;
                 return null;
             }

@@ -168,6 +168,20 @@ namespace LanviVex.WCF
             base.Send(message, timeout);
         }
 
+        public override IAsyncResult BeginSend(Message message, AsyncCallback callback, object state)
+        {
+            ApplyReplyTo(message);
+
+            return base.BeginSend(message, callback, state);
+        }
+
+        public override IAsyncResult BeginSend(Message message, TimeSpan timeout, AsyncCallback callback, object state)
+        {
+            ApplyReplyTo(message);
+
+            return base.BeginSend(message, timeout, callback, state);
+        }
+
 
         private void ApplyReplyTo(Message message)
         {

@@ -10,10 +10,17 @@ namespace LanviVex.Database.SqlDatabase
             get;
             set;
         }
+
+        public int BackupNumber
+        {
+            get;
+            set;
+        }
         
         public SqlRestoreDatabaseCreator(FileInfo backup, int backupNumber)
         {
             Backup = backup;
+            BackupNumber = backupNumber;
         }
 
         public SqlRestoreDatabaseCreator(FileInfo backup)
@@ -27,11 +34,12 @@ namespace LanviVex.Database.SqlDatabase
             using (SqlConnection cnn = new SqlConnection(server.ConnectionString))
             {
                 cnn.Open();
-                var sqlCmd = "RESTORE DATABASE @name FROM  DISK = @backupFile WITH  FILE = 1,  NOUNLOAD,  STATS = 10";
+                var sqlCmd = "RESTORE DATABASE @name FROM  DISK = @backupFile WITH  FILE = @backupNumber,  NOUNLOAD,  STATS = 10";
                 var cmd = cnn.CreateCommand();
                 cmd.CommandText = sqlCmd;
                 cmd.Parameters.AddWithValue("@name", name);
                 cmd.Parameters.AddWithValue("@backupFile", Backup.FullName);
+                cmd.Parameters.AddWithValue("@backupNumber", BackupNumber);
                 cmd.ExecuteNonQuery();
             }
             var cnnStrBuilder = new SqlConnectionStringBuilder(server.ConnectionString);

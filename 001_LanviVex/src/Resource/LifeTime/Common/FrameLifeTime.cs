@@ -69,6 +69,10 @@ namespace LanviVex.Resource.LifeTime.Common
 		private void UpdateStack()
 		{
 			MethodBase markedMethod = FindMarkedMethod();
+			if (markedMethod == null)
+			{
+				throw new InvalidOperationException("no method marked with " + attributeType.Name + " on the call stack");
+			}
 			MethodBase commonAncestor = FindCommonAncestor();
 			if (commonAncestor == null)
 			{
