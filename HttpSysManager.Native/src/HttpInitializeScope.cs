@@ -24,7 +24,7 @@ namespace HttpSysManager.Native
 
         public unsafe HttpInitializeScope(_HTTPAPI_VERSION* version, UInt32 flags)
         {
-            uint s = Module1.HttpInitialize(*version, flags, 0);
+            uint s = HttpApi.HttpInitialize(*version, flags, 0);
             if (s != 0) Win32.Throw((int)s);
 
             this.flags = flags;
@@ -32,7 +32,7 @@ namespace HttpSysManager.Native
 
         public unsafe void Init(_HTTPAPI_VERSION* version, UInt32 flags)
         {
-            uint s = Module1.HttpInitialize(*version, flags, 0);
+            uint s = HttpApi.HttpInitialize(*version, flags, 0);
             if (s != 0) Win32.Throw((int)s);
 
             // Set only after success, so a failed Init leaves the earlier flags in place.
@@ -41,7 +41,7 @@ namespace HttpSysManager.Native
 
         unsafe void ReleaseScope()
         {
-            uint t = Module1.HttpTerminate(flags, 0);
+            uint t = HttpApi.HttpTerminate(flags, 0);
             if (t != 0) Win32.Throw((int)t);
         }
 
@@ -54,7 +54,7 @@ namespace HttpSysManager.Native
         {
             if (v)
             {
-                uint s = Module1.HttpTerminate(flags, 0);
+                uint s = HttpApi.HttpTerminate(flags, 0);
                 if (s != 0) Win32.Throw((int)s);
             }
             else

@@ -6,19 +6,19 @@ namespace HttpSysManager.Native
     /// <summary>
     /// The HTTP Server API functions, in the form that HttpInitializeScope calls them
     /// </summary>
-    public static class Module1
+    public static class HttpApi
     {
         public static uint HttpInitialize(_HTTPAPI_VERSION version, uint flags, uint reserved)
         {
-            return HttpApi.HttpInitialize(version, flags, new IntPtr(reserved));
+            return NativeMethods.HttpInitialize(version, flags, new IntPtr(reserved));
         }
 
         public static uint HttpTerminate(uint flags, uint reserved)
         {
-            return HttpApi.HttpTerminate(flags, new IntPtr(reserved));
+            return NativeMethods.HttpTerminate(flags, new IntPtr(reserved));
         }
 
-        private static class HttpApi
+        private static class NativeMethods
         {
             [DllImport("httpapi.dll")]
             public static extern uint HttpInitialize(_HTTPAPI_VERSION version, uint flags, IntPtr reserved);
