@@ -20,7 +20,6 @@ namespace HttpSysManager.Native
         private readonly NativeUsageBlock allocatedUsages;
 
         private List<CTLEntry> _Entries;
-        const uint encoding = 0x00000001 | 0x00010000;
 
         private LocalMemoryAlloc listIdentifier;
 
@@ -98,7 +97,7 @@ namespace HttpSysManager.Native
 
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {

@@ -5,11 +5,6 @@
  */
 using System;
 using System.Runtime.ExceptionServices;
-using System.Security;
-using System.Resources;
-using System.Runtime.InteropServices;
-using Microsoft.VisualC;
-using System.Security.Permissions;
 using ProcessHacker.Native.Api;
 
 namespace HttpSysManager.Native
@@ -50,9 +45,10 @@ namespace HttpSysManager.Native
             ReleaseScope();
         }
 
-        [HandleProcessCorruptedStateExceptions]unsafe protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool v)
+        [HandleProcessCorruptedStateExceptions]
+        unsafe protected virtual void Dispose(bool disposing)
         {
-            if (v)
+            if (disposing)
             {
                 uint s = HttpApi.HttpTerminate(flags, 0);
                 if (s != 0) Win32.Throw((int)s);
