@@ -33,12 +33,10 @@ namespace HttpSysManager.Native
         public unsafe CTLContext(SafeCTLHandle handle)
         {
             this.handle = handle;
-            var cTLInfo = new CTLInfo(handle.Handle->CTLInfo);
-            _CTLInfo = cTLInfo;
-            if (!string.IsNullOrEmpty(cTLInfo.ListIdentifier))
+            _CTLInfo = new CTLInfo(handle.Handle->CTLInfo);
+            if (!string.IsNullOrEmpty(_CTLInfo.ListIdentifier))
             {
-                var ptr = _CTLInfo.ListIdentifier;
-                this.SetContextProperty(CERT_FRIENDLY_NAME_PROP_ID, ptr);
+                SetContextProperty(CERT_FRIENDLY_NAME_PROP_ID, _CTLInfo.ListIdentifier);
             }
         }
 
@@ -50,14 +48,12 @@ namespace HttpSysManager.Native
 
         public unsafe static CTLContext Load(byte[] bytes)
         {
-            byte* ptr;
-            var bytesLength = (uint)bytes.Length;
             // Copies the managed bytes into native memory so CertCreateCTLContext gets a pointer
             // that the garbage collector cannot move; the context keeps its own copy, so the
             // native bytes are freed once it is made.
-            ptr = (byte*)(void*)InteropHelper.ToCArray(bytes);
+            var ptr = (byte*)InteropHelper.ToCArray(bytes);
 
-            var safeCTLHandle = new SafeCTLHandle(Crypt32.CertCreateCTLContext(X509_ASN_ENCODING | PKCS_7_ASN_ENCODING, ptr, bytesLength));
+            var safeCTLHandle = new SafeCTLHandle(Crypt32.CertCreateCTLContext(X509_ASN_ENCODING | PKCS_7_ASN_ENCODING, ptr, (uint)bytes.Length));
             Marshal.FreeHGlobal((IntPtr)ptr);
             // A null context means decoding failed, and Win32.Throw then raises an exception
             // instead of returning an empty wrapper.
@@ -66,7 +62,6 @@ namespace HttpSysManager.Native
                 Win32.Throw();
             }
             return new CTLContext(safeCTLHandle);
-
         }
 
         /// <summary>
@@ -92,14 +87,14 @@ namespace HttpSysManager.Native
                     // CertDeleteCTLFromStore frees the context passed to it, so a duplicate is
                     // deleted and the holder's own handle stays valid for its disposal at the end
                     // of the using block.
-                    var _CTLContext = Crypt32.CertDuplicateCTLContext(ctlContext.get().handle.Handle);
-                    if (_CTLContext == (_CTL_CONTEXT*)null)
+                    var duplicate = Crypt32.CertDuplicateCTLContext(ctlContext.get().handle.Handle);
+                    if (duplicate == null)
                     {
                         Win32.Throw();
                     }
                     else
                     {
-                        if (Crypt32.CertDeleteCTLFromStore(_CTLContext) == 0)
+                        if (Crypt32.CertDeleteCTLFromStore(duplicate) == 0)
                         {
                             Win32.Throw();
                         }
@@ -108,12 +103,9 @@ namespace HttpSysManager.Native
             }
         }
 
-       
-
         public void RemoveFromStore(StoreLocation storeLocation, StoreName storeName)
         {
-            var cTLInfo = _CTLInfo;
-            RemoveFromStore(storeLocation, storeName, cTLInfo.ListIdentifier);
+            RemoveFromStore(storeLocation, storeName, _CTLInfo.ListIdentifier);
         }
 
         public CTLInfo CTLInfo
@@ -123,10 +115,9 @@ namespace HttpSysManager.Native
 
         private void ReleaseHandle()
         {
-            var obj = handle;
-            if (obj != null)
+            if (handle != null)
             {
-                obj.Dispose();
+                handle.Dispose();
             }
         }
 
@@ -135,17 +126,14 @@ namespace HttpSysManager.Native
         /// disposing is true.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
                 // free managed resources
+                if (handle != null)
                 {
-                    var obj = handle;
-                    if (obj != null)
-                    {
-                        obj.Dispose();
-                    }
+                    handle.Dispose();
                 }
             }
             else
