@@ -15,15 +15,14 @@ namespace LanviVex
         public static byte[] ToBytes(this Stream stream, EndBehavior endBehavior = EndBehavior.Rewind,
             bool fromStart = true)
         {
-            var s = stream;
             long currentPosition = 0;
             if (endBehavior == EndBehavior.Rewind)
             {
-                currentPosition = s.Position;
+                currentPosition = stream.Position;
             }
             if (fromStart)
             {
-                s.Position = 0;
+                stream.Position = 0;
             }
             try
             {
@@ -31,12 +30,12 @@ namespace LanviVex
 
                 int totalBytesReaded = 0;
                 int bytesRead;
-                while ((bytesRead = s.Read(buffer, totalBytesReaded, buffer.Length - totalBytesReaded)) > 0)
+                while ((bytesRead = stream.Read(buffer, totalBytesReaded, buffer.Length - totalBytesReaded)) > 0)
                 {
                     totalBytesReaded += bytesRead;
                     if (totalBytesReaded == buffer.Length)
                     {
-                        int nextByte = s.ReadByte();
+                        int nextByte = stream.ReadByte();
                         if (nextByte != -1)
                         {
                             byte[] temp = new byte[buffer.Length * 2];
@@ -60,11 +59,11 @@ namespace LanviVex
             {
                 if (endBehavior == EndBehavior.Rewind)
                 {
-                    s.Position = currentPosition;
+                    stream.Position = currentPosition;
                 }
                 if (endBehavior == EndBehavior.Close)
                 {
-                    s.Close();
+                    stream.Close();
                 }
             }
         }

@@ -299,16 +299,14 @@ namespace LanviVex.Utils
 
             private TProperty GetPropertyValue()
             {
-                var sourceType = _Source;
                 // Looks up the property by name on the runtime type of the source on every call,
                 // searching public instance and static properties. A null source throws
                 // NullReferenceException, and a name with no match makes First throw
                 // InvalidOperationException.
-                PropertyInfo info = sourceType.GetType().GetProperties().First(p => p.Name == _Template.PropertyName);
+                PropertyInfo info = _Source.GetType().GetProperties().First(p => p.Name == _Template.PropertyName);
 
                 // A value of another type throws InvalidCastException.
-                TProperty newValue = (TProperty)info.GetValue(_Source, null);
-                return newValue;
+                return (TProperty)info.GetValue(_Source, null);
             }
 
             /// <summary>

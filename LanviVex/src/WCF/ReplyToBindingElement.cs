@@ -17,7 +17,7 @@ namespace LanviVex.WCF
                 throw new ArgumentException("Impossible to build ReplyToBindingElement");
             }
 
-            return (IChannelFactory<TChannel>)(object)
+            return (IChannelFactory<TChannel>)
                 (new ReplyToChannelFactory(
                 context.ListenUriBaseAddress, 
                     (IChannelFactory<IOutputChannel>)base.BuildChannelFactory<TChannel>(context)));

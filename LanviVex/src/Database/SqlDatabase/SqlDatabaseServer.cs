@@ -34,7 +34,7 @@ namespace LanviVex.Database.SqlDatabase
                     using (var reader = cmd.ExecuteReader()) 
                     {
 
-                        while ((reader).Read()) 
+                        while (reader.Read()) 
                         {
                             var name = reader["name"] as string;
                             names.Add(name);
