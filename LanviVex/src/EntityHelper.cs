@@ -9,15 +9,15 @@ namespace LanviVex
     {
         public static string CreateEntityConnectionStringFromConfig<TContext>(string connectionStrName, string resourceName, string provider = null)
         {
-            var currentCnnBuilder = ConfigurationManager.ConnectionStrings[connectionStrName];
-            if (currentCnnBuilder == null)
+            var connectionStringSettings = ConfigurationManager.ConnectionStrings[connectionStrName];
+            if (connectionStringSettings == null)
             {
                 throw new InvalidOperationException(
                     "Connection string " + connectionStrName + " not found in configuration file");
             }
 
-            return CreateEntityConnectionString<TContext>(currentCnnBuilder.ConnectionString, resourceName,
-                String.IsNullOrEmpty(provider) ? currentCnnBuilder.ProviderName : provider);
+            return CreateEntityConnectionString<TContext>(connectionStringSettings.ConnectionString, resourceName,
+                String.IsNullOrEmpty(provider) ? connectionStringSettings.ProviderName : provider);
         }
 
         public static string CreateEntityConnectionString<TContext>(string connectionStr, string resourceName, string provider = null)

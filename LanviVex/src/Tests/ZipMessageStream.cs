@@ -59,15 +59,15 @@ namespace LanviVex.Tests
             {
                 _Reader = new ZipInputStream(_File);
             }
-            ZipEntry nextEvent = _Reader.GetNextEntry();
-            if (nextEvent == null)
+            ZipEntry nextEntry = _Reader.GetNextEntry();
+            if (nextEntry == null)
             {
                 return null;
             }
 
             ProxyMessage message = new ProxyMessage()
             {
-                IsTarget = nextEvent.FileName.EndsWith("t"),
+                IsTarget = nextEntry.FileName.EndsWith("t"),
                 Content = _Reader.ToBytes(EndBehavior.Nothing, false)
             };
 
